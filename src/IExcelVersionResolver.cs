@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+
+namespace L2AutoTradeBootstrap
+{
+    public interface IExcelVersionResolver
+    {
+        KeyValuePair<ExcelVer, RegWow64Options> ExcelVersion { get; }
+
+        string GetExcelVersionName(ExcelVer ver);
+    }
+}

@@ -1,0 +1,7 @@
+namespace L2AutoTradeBootstrap
+{
+    public interface IFilesystemAccess
+    {
+        bool FileExists(string path);
+    }
+}

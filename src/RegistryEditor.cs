@@ -71,7 +71,7 @@ namespace L2AutoTradeBootstrap
             }
         }
         
-        public object GetValue(RegistryHive hive, string keyPath, string valueName, ComRegistration.RegWow64Options wow64Options)
+        public object GetValue(RegistryHive hive, string keyPath, string valueName, RegWow64Options wow64Options)
         {
             using (var subkey = OpenSubKeyCore(hive, keyPath, false, wow64Options)) {
                 if (subkey != null) {
@@ -83,7 +83,7 @@ namespace L2AutoTradeBootstrap
             return null;
         }
 
-        public RegistryValueKind GetValueKind(RegistryHive hive, string keyPath, string valueName, ComRegistration.RegWow64Options wow6464View)
+        public RegistryValueKind GetValueKind(RegistryHive hive, string keyPath, string valueName, RegWow64Options wow6464View)
         {
             using (var subkey = CreateSubKeyCore(hive, keyPath, wow6464View)) {
                 return subkey == null
@@ -92,7 +92,7 @@ namespace L2AutoTradeBootstrap
             }
         }
 
-        public void SetValue(RegistryHive hive, string keyPath, string valueName, object value, RegistryValueKind kind, ComRegistration.RegWow64Options wow6464View)
+        public void SetValue(RegistryHive hive, string keyPath, string valueName, object value, RegistryValueKind kind, RegWow64Options wow6464View)
         {
             using (var subkey = CreateSubKeyCore(hive, keyPath, wow6464View)) {
                 if (subkey != null) {
@@ -102,7 +102,7 @@ namespace L2AutoTradeBootstrap
             }
         }
 
-        public string[] GetSubkeyNames(RegistryHive hive, string keyPath, ComRegistration.RegWow64Options wow6464View)
+        public string[] GetSubkeyNames(RegistryHive hive, string keyPath, RegWow64Options wow6464View)
         {
             using (var subkey = OpenSubKeyCore(hive, keyPath, false, wow6464View)) {
                 return subkey == null
@@ -111,7 +111,7 @@ namespace L2AutoTradeBootstrap
             }
         }
 
-        private void DeleteSubkeyTreeCore(RegistryKey key, string subKey, ComRegistration.RegWow64Options wow64Options)
+        private void DeleteSubkeyTreeCore(RegistryKey key, string subKey, RegWow64Options wow64Options)
         {
             switch (wow64Options) {
             case RegWow64Options.None:
@@ -129,7 +129,7 @@ namespace L2AutoTradeBootstrap
             }
         }
 
-        public void DeleteSubkeyTree(RegistryHive hive, string keyPath, string subKeyName, ComRegistration.RegWow64Options wow64Options)
+        public void DeleteSubkeyTree(RegistryHive hive, string keyPath, string subKeyName, RegWow64Options wow64Options)
         {
             using (var subkey = OpenSubKeyCore(hive, keyPath, true, wow64Options)) {
                 if (subkey == null) {
@@ -144,7 +144,7 @@ namespace L2AutoTradeBootstrap
             }
         }
 
-        public string[] GetValueNames(RegistryHive hive, string keyPath, ComRegistration.RegWow64Options wow64Options)
+        public string[] GetValueNames(RegistryHive hive, string keyPath, RegWow64Options wow64Options)
         {
             using (var subkey = CreateSubKeyCore(hive, keyPath, wow64Options)) {
                 return subkey == null
@@ -153,7 +153,7 @@ namespace L2AutoTradeBootstrap
             }
         }
 
-        public void DeleteValue(RegistryHive hive, string keyPath, string valueName, ComRegistration.RegWow64Options wow6464View)
+        public void DeleteValue(RegistryHive hive, string keyPath, string valueName, RegWow64Options wow6464View)
         {
             using (var subkey = CreateSubKeyCore(hive, keyPath, wow6464View)) {
                 if (subkey != null) {

@@ -26,6 +26,7 @@ namespace L2AutoTradeBootstrap
                         Environment.GetFolderPath(Environment.SpecialFolder.Personal),
                         @"My L2Dealer\Logs"
                     );
+                    Directory.CreateDirectory(myL2DealerDir);
                     logFile = Path.Combine(myL2DealerDir, "L2AutoTradeBootstrap.log");
                 }
                 _logFile = logFile;

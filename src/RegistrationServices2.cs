@@ -27,8 +27,7 @@ namespace L2AutoTradeBootstrap
 
         public bool RegisterAssembly(Assembly assembly)
         {
-            RegAsm(assembly, "/codebase");
-            return true;
+            return RegAsm(assembly, "/codebase");
         }
 
         public string GetProgIdForType(Type type)
@@ -40,11 +39,10 @@ namespace L2AutoTradeBootstrap
 
         public bool UnregisterAssembly(Assembly assembly)
         {
-            RegAsm(assembly, "/u");
-            return true;
+            return RegAsm(assembly, "/u");
         }
 
-        private void RegAsm(Assembly assembly, String parameters)
+        private bool RegAsm(Assembly assembly, String parameters)
         {
             string assemblyLocation = assembly.Location;
             Platform platform = GetPlatform(assembly);
@@ -63,8 +61,10 @@ namespace L2AutoTradeBootstrap
             // run regasm
             var procInfo = new System.Diagnostics.ProcessStartInfo(
                 regAsmPath, String.Format("\"{0}\" {1}", assemblyLocation, parameters));
-            var proc = System.Diagnostics.Process.Start(procInfo);
-            proc.WaitForExit();
+            using (var proc = System.Diagnostics.Process.Start(procInfo)) {
+                proc.WaitForExit();
+                return proc.ExitCode == 0;
+            }
         }
     }
 }

@@ -85,7 +85,7 @@ namespace L2AutoTradeBootstrap
 
         public RegistryValueKind GetValueKind(RegistryHive hive, string keyPath, string valueName, RegWow64Options wow6464View)
         {
-            using (var subkey = CreateSubKeyCore(hive, keyPath, wow6464View)) {
+            using (var subkey = OpenSubKeyCore(hive, keyPath, false, wow6464View)) {
                 return subkey == null
                     ? Microsoft.Win32.RegistryValueKind.Unknown
                     : (Microsoft.Win32.RegistryValueKind) subkey.GetValueKind(valueName);
@@ -146,7 +146,7 @@ namespace L2AutoTradeBootstrap
 
         public string[] GetValueNames(RegistryHive hive, string keyPath, RegWow64Options wow64Options)
         {
-            using (var subkey = CreateSubKeyCore(hive, keyPath, wow64Options)) {
+            using (var subkey = OpenSubKeyCore(hive, keyPath, false, wow64Options)) {
                 return subkey == null
                     ? new string[0]
                     : subkey.GetValueNames();
@@ -155,7 +155,7 @@ namespace L2AutoTradeBootstrap
 
         public void DeleteValue(RegistryHive hive, string keyPath, string valueName, RegWow64Options wow6464View)
         {
-            using (var subkey = CreateSubKeyCore(hive, keyPath, wow6464View)) {
+            using (var subkey = OpenSubKeyCore(hive, keyPath, true, wow6464View)) {
                 if (subkey != null) {
                     _logger.Info("Delete value {0}\\{1}", subkey.Name, valueName);
                     subkey.DeleteValue(valueName, false);

@@ -48,9 +48,9 @@ public static class RegistryKeyWow
 	[StructLayout(LayoutKind.Sequential)]
 	public struct SECURITY_ATTRIBUTES
 	{
-		public Int64 nLength;
-		public Int64 lpSecurityDescriptor;
-		public Int64 bInheritHandle;
+		public Int32 nLength;
+		public IntPtr lpSecurityDescriptor;
+		public Int32 bInheritHandle;
 	}
 
 	[DllImport("advapi32.dll", CharSet = CharSet.Auto)]
@@ -68,7 +68,7 @@ public static class RegistryKeyWow
 	  string lpClass,
 	  RegOption dwOptions,
 	  RegSAM samDesired,
-	  SECURITY_ATTRIBUTES lpSecurityAttributes,
+	  ref SECURITY_ATTRIBUTES lpSecurityAttributes,
 	  out IntPtr phkResult,
 	  out RegResult lpdwDisposition);
 
@@ -78,7 +78,7 @@ public static class RegistryKeyWow
 		if (parentKey == null || GetRegistryKeyHandle(parentKey) == IntPtr.Zero) { return null; }
 
 		RegSAM options = RegSAM.AllAccess;
-		if (writable == false) options = RegSAM.AllAccess & ~RegSAM.Write;
+		if (writable == false) options = RegSAM.Read;
 		options |= (wow6464View) ? RegSAM.WOW64_64Key : RegSAM.WOW64_32Key;
 
 		IntPtr subKeyHandle;
@@ -100,7 +100,7 @@ public static class RegistryKeyWow
 		IntPtr subKeyHandle;
 		RegResult regResult;
 		SECURITY_ATTRIBUTES securityAttributes = new SECURITY_ATTRIBUTES();
-		int result = RegCreateKeyEx(GetRegistryKeyHandle(parentKey), subKeyName, 0, null, RegOption.NonVolatile, options, securityAttributes, out subKeyHandle, out regResult);
+		int result = RegCreateKeyEx(GetRegistryKeyHandle(parentKey), subKeyName, 0, null, RegOption.NonVolatile, options, ref securityAttributes, out subKeyHandle, out regResult);
 		if (result != 0) {
 			throw new RegistryAccessException("Exception encountered creating registry key.", new Win32Exception(result));
 		}
@@ -113,6 +113,13 @@ public static class RegistryKeyWow
         if (parentKey == null) { return; }
         
         RegSAM options = (wow6464View) ? RegSAM.WOW64_64Key : RegSAM.WOW64_32Key;
+
+        // RegDeleteKeyEx deletes only a key without subkeys, so the subkeys go first
+        using (RegistryKey key = OpenSubKey(parentKey, keyPath, true, wow6464View)) {
+            foreach (string subKeyName in key.GetSubKeyNames()) {
+                DeleteKey(key, subKeyName, wow6464View);
+            }
+        }
 
         int result = RegDeleteKeyEx(GetRegistryKeyHandle(parentKey), keyPath, options, 0);
         if (result != 0) {

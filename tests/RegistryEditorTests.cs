@@ -46,6 +46,9 @@ namespace L2AutoTradeBootstrap.Tests
 
             Assert.Null(_editor.GetValue(RegistryHive.CurrentUser, missing, "Name", RegWow64Options.None));
             Assert.Empty(_editor.GetSubkeyNames(RegistryHive.CurrentUser, missing, RegWow64Options.None));
+            Assert.Equal(RegistryValueKind.Unknown, _editor.GetValueKind(RegistryHive.CurrentUser, missing, "Name", RegWow64Options.None));
+            Assert.Empty(_editor.GetValueNames(RegistryHive.CurrentUser, missing, RegWow64Options.None));
+            Assert.Empty(_editor.GetSubkeyNames(RegistryHive.CurrentUser, _key, RegWow64Options.None));
             _editor.DeleteSubkeyTree(RegistryHive.CurrentUser, missing, "child", RegWow64Options.None);
             _editor.DeleteSubkeyTree(RegistryHive.CurrentUser, _key, "missing", RegWow64Options.None);
         }

@@ -83,18 +83,18 @@ namespace L2AutoTradeBootstrap
             return null;
         }
 
-        public RegistryValueKind GetValueKind(RegistryHive hive, string keyPath, string valueName, RegWow64Options wow6464View)
+        public RegistryValueKind GetValueKind(RegistryHive hive, string keyPath, string valueName, RegWow64Options wow64Options)
         {
-            using (var subkey = OpenSubKeyCore(hive, keyPath, false, wow6464View)) {
+            using (var subkey = OpenSubKeyCore(hive, keyPath, false, wow64Options)) {
                 return subkey == null
                     ? Microsoft.Win32.RegistryValueKind.Unknown
                     : (Microsoft.Win32.RegistryValueKind) subkey.GetValueKind(valueName);
             }
         }
 
-        public void SetValue(RegistryHive hive, string keyPath, string valueName, object value, RegistryValueKind kind, RegWow64Options wow6464View)
+        public void SetValue(RegistryHive hive, string keyPath, string valueName, object value, RegistryValueKind kind, RegWow64Options wow64Options)
         {
-            using (var subkey = CreateSubKeyCore(hive, keyPath, wow6464View)) {
+            using (var subkey = CreateSubKeyCore(hive, keyPath, wow64Options)) {
                 if (subkey != null) {
                     _logger.Info("Set {0}\\{1}: {2}", subkey.Name, valueName, value);
                     subkey.SetValue(valueName, value, (Microsoft.Win32.RegistryValueKind) kind);
@@ -102,9 +102,9 @@ namespace L2AutoTradeBootstrap
             }
         }
 
-        public string[] GetSubkeyNames(RegistryHive hive, string keyPath, RegWow64Options wow6464View)
+        public string[] GetSubkeyNames(RegistryHive hive, string keyPath, RegWow64Options wow64Options)
         {
-            using (var subkey = OpenSubKeyCore(hive, keyPath, false, wow6464View)) {
+            using (var subkey = OpenSubKeyCore(hive, keyPath, false, wow64Options)) {
                 return subkey == null
                     ? new string[0]
                     : subkey.GetSubKeyNames();
@@ -153,9 +153,9 @@ namespace L2AutoTradeBootstrap
             }
         }
 
-        public void DeleteValue(RegistryHive hive, string keyPath, string valueName, RegWow64Options wow6464View)
+        public void DeleteValue(RegistryHive hive, string keyPath, string valueName, RegWow64Options wow64Options)
         {
-            using (var subkey = OpenSubKeyCore(hive, keyPath, true, wow6464View)) {
+            using (var subkey = OpenSubKeyCore(hive, keyPath, true, wow64Options)) {
                 if (subkey != null) {
                     _logger.Info("Delete value {0}\\{1}", subkey.Name, valueName);
                     subkey.DeleteValue(valueName, false);

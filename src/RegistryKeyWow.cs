@@ -73,13 +73,13 @@ public static class RegistryKeyWow
 	  out RegResult lpdwDisposition);
 
 
-	public static RegistryKey OpenSubKey(RegistryKey parentKey, string subKeyName, bool writable, bool wow6464View)
+	public static RegistryKey OpenSubKey(RegistryKey parentKey, string subKeyName, bool writable, bool use64BitView)
 	{
 		if (parentKey == null || GetRegistryKeyHandle(parentKey) == IntPtr.Zero) { return null; }
 
 		RegSAM options = RegSAM.AllAccess;
 		if (writable == false) options = RegSAM.Read;
-		options |= (wow6464View) ? RegSAM.WOW64_64Key : RegSAM.WOW64_32Key;
+		options |= (use64BitView) ? RegSAM.WOW64_64Key : RegSAM.WOW64_32Key;
 
 		IntPtr subKeyHandle;
 		int result = RegOpenKeyEx(GetRegistryKeyHandle(parentKey), subKeyName, 0, options, out subKeyHandle);
@@ -90,12 +90,12 @@ public static class RegistryKeyWow
 		return subKey;
 	}
 
-	public static RegistryKey CreateSubKey(RegistryKey parentKey, string subKeyName, bool wow6464View)
+	public static RegistryKey CreateSubKey(RegistryKey parentKey, string subKeyName, bool use64BitView)
 	{
 		if (parentKey == null) { return null; }
 
 		RegSAM options = RegSAM.CreateSubKey | RegSAM.SetValue | RegSAM.QueryValue | RegSAM.EnumerateSubKeys | RegSAM.Notify | RegSAM.CreateLink | RegSAM.QueryValue | RegSAM.AllAccess;
-		options |= (wow6464View) ? RegSAM.WOW64_64Key : RegSAM.WOW64_32Key;
+		options |= (use64BitView) ? RegSAM.WOW64_64Key : RegSAM.WOW64_32Key;
 
 		IntPtr subKeyHandle;
 		RegResult regResult;
@@ -108,16 +108,16 @@ public static class RegistryKeyWow
 		return subKey;
 	}
 
-    public static void DeleteKey(RegistryKey parentKey, string keyPath, bool wow6464View)
+    public static void DeleteKey(RegistryKey parentKey, string keyPath, bool use64BitView)
     {
         if (parentKey == null) { return; }
         
-        RegSAM options = (wow6464View) ? RegSAM.WOW64_64Key : RegSAM.WOW64_32Key;
+        RegSAM options = (use64BitView) ? RegSAM.WOW64_64Key : RegSAM.WOW64_32Key;
 
         // RegDeleteKeyEx deletes only a key without subkeys, so the subkeys go first
-        using (RegistryKey key = OpenSubKey(parentKey, keyPath, true, wow6464View)) {
+        using (RegistryKey key = OpenSubKey(parentKey, keyPath, true, use64BitView)) {
             foreach (string subKeyName in key.GetSubKeyNames()) {
-                DeleteKey(key, subKeyName, wow6464View);
+                DeleteKey(key, subKeyName, use64BitView);
             }
         }
 

@@ -33,8 +33,7 @@ namespace L2AutoTradeBootstrap
         public string GetProgIdForType(Type type)
         {
             var regServices = new RegistrationServices();
-            var result = regServices.GetProgIdForType(type);
-            return result;
+            return regServices.GetProgIdForType(type);
         }
 
         public bool UnregisterAssembly(Assembly assembly)

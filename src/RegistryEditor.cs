@@ -75,8 +75,7 @@ namespace L2AutoTradeBootstrap
         {
             using (var subkey = OpenSubKeyCore(hive, keyPath, false, wow64Options)) {
                 if (subkey != null) {
-                    var value = subkey.GetValue(valueName);
-                    return value;
+                    return subkey.GetValue(valueName);
                 }
             }
 
@@ -87,8 +86,8 @@ namespace L2AutoTradeBootstrap
         {
             using (var subkey = OpenSubKeyCore(hive, keyPath, false, wow64Options)) {
                 return subkey == null
-                    ? Microsoft.Win32.RegistryValueKind.Unknown
-                    : (Microsoft.Win32.RegistryValueKind) subkey.GetValueKind(valueName);
+                    ? RegistryValueKind.Unknown
+                    : subkey.GetValueKind(valueName);
             }
         }
 
@@ -97,7 +96,7 @@ namespace L2AutoTradeBootstrap
             using (var subkey = CreateSubKeyCore(hive, keyPath, wow64Options)) {
                 if (subkey != null) {
                     _logger.Info("Set {0}\\{1}: {2}", subkey.Name, valueName, value);
-                    subkey.SetValue(valueName, value, (Microsoft.Win32.RegistryValueKind) kind);
+                    subkey.SetValue(valueName, value, kind);
                 }
             }
         }

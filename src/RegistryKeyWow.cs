@@ -86,15 +86,14 @@ public static class RegistryKeyWow
 		if (result != 0) {
 			throw new RegistryAccessException("Exception encountered opening registry key.", new Win32Exception(result));
 		}
-		RegistryKey subKey = PointerToRegistryKey(subKeyHandle, writable, true);
-		return subKey;
+		return PointerToRegistryKey(subKeyHandle, writable, true);
 	}
 
 	public static RegistryKey CreateSubKey(RegistryKey parentKey, string subKeyName, bool use64BitView)
 	{
 		if (parentKey == null) { return null; }
 
-		RegSAM options = RegSAM.CreateSubKey | RegSAM.SetValue | RegSAM.QueryValue | RegSAM.EnumerateSubKeys | RegSAM.Notify | RegSAM.CreateLink | RegSAM.QueryValue | RegSAM.AllAccess;
+		RegSAM options = RegSAM.AllAccess;
 		options |= (use64BitView) ? RegSAM.WOW64_64Key : RegSAM.WOW64_32Key;
 
 		IntPtr subKeyHandle;
@@ -104,8 +103,7 @@ public static class RegistryKeyWow
 		if (result != 0) {
 			throw new RegistryAccessException("Exception encountered creating registry key.", new Win32Exception(result));
 		}
-		RegistryKey subKey = PointerToRegistryKey(subKeyHandle, true, true);
-		return subKey;
+		return PointerToRegistryKey(subKeyHandle, true, true);
 	}
 
     public static void DeleteKey(RegistryKey parentKey, string keyPath, bool use64BitView)
@@ -151,10 +149,9 @@ public static class RegistryKeyWow
 		// Get the type of a RegistryKey
 		Type registryKeyType = typeof(Microsoft.Win32.RegistryKey);
 		// Get the handle member info.  This is a private field so use reflection to get it
-		FieldInfo _fieldInfo = registryKeyType.GetField("hkey", BindingFlags.NonPublic | BindingFlags.Instance);
-		SafeHandle _safeHandle = (SafeHandle)_fieldInfo.GetValue(registryKey);
-		IntPtr _ptr = _safeHandle.DangerousGetHandle();
-		return _ptr;
+		FieldInfo fieldInfo = registryKeyType.GetField("hkey", BindingFlags.NonPublic | BindingFlags.Instance);
+		SafeHandle safeHandle = (SafeHandle)fieldInfo.GetValue(registryKey);
+		return safeHandle.DangerousGetHandle();
 	}
 }
 }

@@ -34,9 +34,7 @@ namespace L2AutoTradeBootstrap
 
             string subkeypath = Path.Combine(userkey.Subkey, @"Software\Microsoft\Office\" + versionStr + @"\Excel\Options");
 
-            var result = new RegistrySubkey(userkey.Hive, subkeypath);
-
-            return result;
+            return new RegistrySubkey(userkey.Hive, subkeypath);
         }
 
         /// <summary>

@@ -32,17 +32,17 @@ namespace L2AutoTradeBootstrap
         {
             get
             {
-                KeyValuePair<ExcelVer, RegWow64Options> x = new KeyValuePair<ExcelVer, RegWow64Options>();
+                KeyValuePair<ExcelVer, RegWow64Options> unresolved = new KeyValuePair<ExcelVer, RegWow64Options>();
 
 
-                /*              Excel version nummber
+                /*              Excel version number
                  * 2003 = Office 11.0
                  * 2007 = Office 12.0
                  * 2010 = Office 14.0
                  * 2013 = Office 15.0
                  * */
 
-                if (x.Equals(_excelVer))
+                if (unresolved.Equals(_excelVer))
                 {
                     _excelVer = GetExcelVer();
                 }

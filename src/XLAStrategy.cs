@@ -47,12 +47,12 @@ namespace L2AutoTradeBootstrap
 
             // -- Removing quote characters.
 
-            string path_ = path.Trim('"');
+            string unquotedPath = path.Trim('"');
 
             // -- Getting directory part of the path, and the actual file name of the plug-in.
 
-            string dir = Path.GetDirectoryName(path_);
-            string name = Path.GetFileName(path_);
+            string dir = Path.GetDirectoryName(unquotedPath);
+            string name = Path.GetFileName(unquotedPath);
 
             // Given "C:\Add\x.xla" with its quotes, dir is C:\Add and name is x.xla, so the result
             // is "C:\Add\x.xla" in quotes.
